@@ -81,10 +81,8 @@ namespace ModExtention
                     // Destroy persona lama
                     persona.Destroy(DestroyMode.Vanish);
 
-                    var def = DefDatabase<ThingDef>.GetNamed(Props.targetDef);
-
                     // Notifikasi di layar
-                    Messages.Message("ModExtention.PersonaHeroActive".Translate(def.label), MessageTypeDefOf.NeutralEvent);
+                    Messages.Message("ModExtention.PersonaHeroActive".Translate(personaThingDef.label), MessageTypeDefOf.NeutralEvent);
                 }
             }
         }
