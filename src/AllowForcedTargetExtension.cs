@@ -12,7 +12,6 @@ namespace ModExtention
     /// </summary>
     public class AllowForcedTargetExtension : DefModExtension
     {
-        public AllowForcedTargetExtension() : base() { }
     }
 
     [HarmonyPatch]
