@@ -65,7 +65,6 @@ namespace Verse
         private static Dictionary<string, T> defs = new Dictionary<string, T>();
         public static void Add(T def) => defs[def.defName] = def;
         public static T GetNamedSilentFail(string defName) => defs.TryGetValue(defName, out T def) ? def : null;
-        public static T GetNamed(string defName) => defs[defName];
     }
 
     public class CompProperties

@@ -72,7 +72,7 @@ namespace ModExtention.Tests
             scene.beacon.Destroy();
             Tick(250);
             Spawn<Thing>(scene.beacon.def, 1, 1);
-            Spawn<Pawn>(DefDatabase<ThingDef>.GetNamed("HeroMech"), 2, 2);
+            Spawn<Pawn>(DefDatabase<ThingDef>.GetNamedSilentFail("HeroMech"), 2, 2);
             Tick(250);
             Assert.True(scene.persona.Spawned);
         }
@@ -81,7 +81,7 @@ namespace ModExtention.Tests
         public void RevealsHiddenEnemiesInClampedRangeOnce()
         {
             var far = Hidden(50, 70, scene.enemy);
-            Spawn<Thing>(DefDatabase<ThingDef>.GetNamed("Watchtower"), 3, 80);
+            Spawn<Thing>(DefDatabase<ThingDef>.GetNamedSilentFail("Watchtower"), 3, 80);
             var nearEdge = Hidden(3, 83, scene.enemy);
             var beyondEdgeDistance = Hidden(3, 84, scene.enemy);
             Tick(120);
